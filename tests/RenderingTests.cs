@@ -165,7 +165,7 @@ public class ShaderTests
     public void ReconstructionFillsIncompletePixelsFromCompleteNeighbours()
     {
         Float4 red = new Float4(1f, 0f, 0f, 1f), blue = new Float4(0f, 0f, 1f, 1f);
-        ReadWriteTexture2D<Float4> input = Texture((x, y) => x == 4 && y == 4 ? red : blue);
+        ReadWriteTexture2D<Float4> input = Texture((x, y) => (x == 4 && y == 4) || (x < 2 && y < 2) ? red : blue);
         ReadWriteTexture2D<int> bounces = Device.AllocateReadWriteTexture2D(new int[Size * Size], Size, Size);
         for (int y = 0; y < Size; y++)
         {
@@ -181,7 +181,8 @@ public class ShaderTests
 
         Assert.Equal(blue, At(output, 4, 4));
         Assert.Equal(blue, At(output, 8, 8));
-        Assert.Equal(blue, At(output, 0, 0));
+        Assert.Equal(red, At(output, 0, 0));
+        Assert.Equal(blue, At(output, 1, 1));
     }
 
     private static float[] Bake(float frequency)

@@ -29,9 +29,9 @@ namespace DivisionEngine.Audio
                 alc = ALContext.GetApi();
                 al = AL.GetApi();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                Debug.Warning("Audio: OpenAL could not be loaded (" + ex.Message + ").");
+                // The native library is missing.
                 return false;
             }
 

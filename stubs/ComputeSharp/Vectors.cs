@@ -1,5 +1,6 @@
 // Stand-in for ComputeSharp and its GPU device: the HLSL vector types as plain CPU structs,
-// with the members and operators that this project's shaders and components use.
+// with the members and operators that this project's shaders and components use. Float4 prints
+// its components in invariant culture, as component snapshots store them.
 using System.Globalization;
 
 namespace ComputeSharp;
@@ -10,23 +11,13 @@ public struct Float2
 
     public Float2(float x, float y) { X = x; Y = y; }
 
-    public static Float2 Zero => default;
-    public static Float2 One => new(1f, 1f);
-
-    public static Float2 operator +(Float2 a, Float2 b) => new(a.X + b.X, a.Y + b.Y);
     public static Float2 operator -(Float2 a, Float2 b) => new(a.X - b.X, a.Y - b.Y);
-    public static Float2 operator *(Float2 a, Float2 b) => new(a.X * b.X, a.Y * b.Y);
     public static Float2 operator /(Float2 a, Float2 b) => new(a.X / b.X, a.Y / b.Y);
     public static Float2 operator +(Float2 a, float s) => new(a.X + s, a.Y + s);
     public static Float2 operator -(Float2 a, float s) => new(a.X - s, a.Y - s);
     public static Float2 operator *(Float2 a, float s) => new(a.X * s, a.Y * s);
-    public static Float2 operator *(float s, Float2 a) => a * s;
-    public static Float2 operator /(Float2 a, float s) => new(a.X / s, a.Y / s);
-    public static Float2 operator -(Float2 a) => new(-a.X, -a.Y);
 
     public static explicit operator Float2(Int2 v) => new(v.X, v.Y);
-
-    public override readonly string ToString() => string.Create(CultureInfo.InvariantCulture, $"<{X}, {Y}>");
 }
 
 public struct Float3
@@ -41,13 +32,10 @@ public struct Float3
     public static Float3 operator +(Float3 a, Float3 b) => new(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
     public static Float3 operator -(Float3 a, Float3 b) => new(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
     public static Float3 operator *(Float3 a, Float3 b) => new(a.X * b.X, a.Y * b.Y, a.Z * b.Z);
-    public static Float3 operator /(Float3 a, Float3 b) => new(a.X / b.X, a.Y / b.Y, a.Z / b.Z);
     public static Float3 operator *(Float3 a, float s) => new(a.X * s, a.Y * s, a.Z * s);
     public static Float3 operator *(float s, Float3 a) => a * s;
     public static Float3 operator /(Float3 a, float s) => new(a.X / s, a.Y / s, a.Z / s);
     public static Float3 operator -(Float3 a) => new(-a.X, -a.Y, -a.Z);
-
-    public override readonly string ToString() => string.Create(CultureInfo.InvariantCulture, $"<{X}, {Y}, {Z}>");
 }
 
 public struct Float4
@@ -59,7 +47,6 @@ public struct Float4
     public Float4(Float3 xyz, float w) : this(xyz.X, xyz.Y, xyz.Z, w) { }
 
     public static Float4 Zero => default;
-    public static Float4 One => new(1f, 1f, 1f, 1f);
 
     public readonly Float3 XYZ => new(X, Y, Z);
     public readonly Float3 YZW => new(Y, Z, W);
@@ -69,7 +56,6 @@ public struct Float4
     public readonly float B => Z;
 
     public static Float4 operator +(Float4 a, Float4 b) => new(a.X + b.X, a.Y + b.Y, a.Z + b.Z, a.W + b.W);
-    public static Float4 operator -(Float4 a, Float4 b) => new(a.X - b.X, a.Y - b.Y, a.Z - b.Z, a.W - b.W);
     public static Float4 operator *(Float4 a, float s) => new(a.X * s, a.Y * s, a.Z * s, a.W * s);
     public static Float4 operator /(Float4 a, float s) => new(a.X / s, a.Y / s, a.Z / s, a.W / s);
 
@@ -83,8 +69,6 @@ public struct Int2
     public Int2(int x, int y) { X = x; Y = y; }
 
     public static Int2 operator +(Int2 a, Int2 b) => new(a.X + b.X, a.Y + b.Y);
-
-    public override readonly string ToString() => string.Create(CultureInfo.InvariantCulture, $"<{X}, {Y}>");
 }
 
 public struct UInt2
@@ -92,6 +76,4 @@ public struct UInt2
     public uint X, Y;
 
     public UInt2(uint x, uint y) { X = x; Y = y; }
-
-    public override readonly string ToString() => string.Create(CultureInfo.InvariantCulture, $"<{X}, {Y}>");
 }

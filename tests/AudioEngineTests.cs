@@ -84,8 +84,11 @@ public class AudioEngineTests
         double time = voice.Time;
         Assert.InRange(time, 0.1, 0.5);
         Assert.InRange(voice.GetSpectrum().DominantFrequency, 420f, 460f);
+        UpdateFor(0.1);
+        Assert.True(voice.Time > time);
         UpdateUntil(() => AudioEngine.ActiveVoiceCount == 0);
 
+        Assert.Equal(0, AudioEngine.ActiveVoiceCount);
         Assert.Equal(1, finished);
         Assert.True(voice.IsFinished);
         Assert.False(voice.IsPlaying);
@@ -102,8 +105,14 @@ public class AudioEngineTests
     {
         AudioClip clip = AudioClip.Sine("tone", 48000, 440, 0.3);
         float near = PlayAndMeasurePeak(() => AudioEngine.Play(clip));
-        // Inverse rolloff: with MinDistance 1, a source 2 units ahead plays at half gain.
-        float far = PlayAndMeasurePeak(() => AudioEngine.PlayAt(clip, new Float3(0f, 0f, -2f)));
+        // Inverse rolloff: with MinDistance 1, a source 2 units ahead of the listener plays at half gain.
+        AudioListenerState listener = AudioListenerState.Default;
+        listener.Position = new Float3(5f, 0f, 0f);
+        float far = PlayAndMeasurePeak(() =>
+        {
+            AudioEngine.SetListener(listener);
+            return AudioEngine.PlayAt(clip, new Float3(5f, 0f, -2f));
+        });
         Assert.True(near > 0.1f);
         Assert.InRange(far / near, 0.45f, 0.55f);
     }

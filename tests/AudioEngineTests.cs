@@ -62,13 +62,7 @@ public class AudioEngineTests
         play();
         UpdateUntil(() => AudioEngine.ActiveVoiceCount == 0);
         AudioEngine.Shutdown();
-        float peak = 0f;
-        foreach (float sample in ReadHeard())
-        {
-            peak = Math.Max(peak, Math.Abs(sample));
-        }
-
-        return peak;
+        return new AudioClip("heard", 44100, 1, ReadHeard()).Peak();
     }
 
     [Fact]

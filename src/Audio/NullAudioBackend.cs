@@ -39,7 +39,7 @@ namespace DivisionEngine.Audio
 
             public override void Update()
             {
-                if (Provider == null || IsFinished || !clock.IsRunning)
+                if (IsFinished || !clock.IsRunning)
                 {
                     return;
                 }

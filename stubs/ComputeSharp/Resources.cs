@@ -40,12 +40,12 @@ public sealed class ReadWriteTexture2D<T> : Resource<T> where T : unmanaged
 
     public T this[Int2 xy]
     {
-        get => Inside(xy) ? Read(xy.Y * Width + xy.X) : default;
+        get => Inside(xy) ? data[xy.Y * Width + xy.X] : default;
         set
         {
             if (Inside(xy))
             {
-                Write(xy.Y * Width + xy.X, value);
+                data[xy.Y * Width + xy.X] = value;
             }
         }
     }

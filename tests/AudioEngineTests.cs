@@ -97,18 +97,28 @@ public class AudioEngineTests
     [Fact]
     public void PlayAtAttenuatesByDistance()
     {
-        AudioClip clip = AudioClip.Sine("tone", 48000, 440, 0.3);
-        float near = PlayAndMeasurePeak(() => AudioEngine.Play(clip));
-        // Inverse rolloff: with MinDistance 1, a source 2 units ahead of the listener plays at half gain.
+        // Two channels: OpenAL attenuates such a buffer only when the voice asks it to spatialize it.
+        float[] tone = AudioClip.Sine("tone", 48000, 440, 0.3).Samples;
+        float[] samples = new float[tone.Length * 2];
+        for (int i = 0; i < tone.Length; i++)
+        {
+            samples[2 * i] = samples[2 * i + 1] = tone[i];
+        }
+
+        AudioClip clip = new AudioClip("stereo tone", 48000, 2, samples);
+        // Inverse rolloff with MinDistance 1: gain 1/2 two units ahead of the listener, 1/20 at twenty.
         AudioListenerState listener = AudioListenerState.Default;
         listener.Position = new Float3(5f, 0f, 0f);
-        float far = PlayAndMeasurePeak(() =>
+        float PlayAhead(float distance) => PlayAndMeasurePeak(() =>
         {
             AudioEngine.SetListener(listener);
-            return AudioEngine.PlayAt(clip, new Float3(5f, 0f, -2f));
+            return AudioEngine.PlayAt(clip, new Float3(5f, 0f, -distance));
         });
-        Assert.True(near > 0.1f);
-        Assert.InRange(far / near, 0.45f, 0.55f);
+
+        float near = PlayAhead(2f);
+        float far = PlayAhead(20f);
+        Assert.True(near > 0.05f);
+        Assert.InRange(far / near, 0.09f, 0.11f);
     }
 
     private sealed class SineGenerator(float frequency) : IAudioGenerator

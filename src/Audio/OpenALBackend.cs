@@ -116,6 +116,12 @@ namespace DivisionEngine.Audio
             private const int BufferCount = 3;
             private const int BufferFrames = 2048;
 
+            /// <summary>
+            /// AL_SOURCE_SPATIALIZE_SOFT (AL_SOFT_source_spatialize), which Silk.NET does not name.
+            /// Without it OpenAL positions and attenuates only mono sources.
+            /// </summary>
+            private const SourceBoolean SourceSpatialize = (SourceBoolean)0x1214;
+
             private readonly AL al;
             private readonly Dictionary<uint, int> queuedFrames = new Dictionary<uint, int>();
             private uint source;
@@ -276,6 +282,7 @@ namespace DivisionEngine.Audio
                 al.SetSourceProperty(source, SourceFloat.Pitch, Pitch);
                 // A non-spatial voice sits on the listener: relative to it, at its position.
                 al.SetSourceProperty(source, SourceBoolean.SourceRelative, !Spatial);
+                al.SetSourceProperty(source, SourceSpatialize, Spatial);
                 Float3 position = Spatial ? Position : Float3.Zero;
                 al.SetSourceProperty(source, SourceVector3.Position, position.X, position.Y, position.Z);
                 al.SetSourceProperty(source, SourceVector3.Velocity, Velocity.X, Velocity.Y, Velocity.Z);

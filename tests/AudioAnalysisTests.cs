@@ -114,10 +114,10 @@ public class AudioClipTests
         ClipProvider provider = new ClipProvider(clip) { Loop = true };
         Assert.Equal(new float[] { 0, 1, 2, 3, 4, 2, 3, 4, 2 }, Read(provider, 9));
 
-        // Without Loop the read ends at the region's end.
+        // Without Loop the read runs past the region to the clip's end.
         provider.Loop = false;
         provider.Reset();
-        Assert.Equal(new float[] { 0, 1, 2, 3, 4 }, Read(provider, 9));
+        Assert.Equal(new float[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9 }, Read(provider, 12));
         Assert.Empty(Read(provider, 9));
 
         // An empty region plays to the clip's end; an end past the clip is clamped to it.

@@ -49,6 +49,7 @@ public class ShaderTests
         {
             Assert.True(At(output, 4, 4 - d).X > 0f);
             Assert.Equal(At(output, 4, 4 - d).X, At(output, 4, 4 + d).X, 5);
+            Assert.Equal(At(output, 4, 4 - d).X, At(output, 4 - d, 4).X, 5);
             Assert.True(At(output, 4, 4 - d).X < At(output, 4, 4 - d + 1).X);
         }
 
@@ -97,6 +98,8 @@ public class ShaderTests
         Assert.True(At(output, 4, 4).X > 4f);
         Assert.True(At(output, 5, 4).X > 0.05f);
         Assert.True(At(output, 4, 5).X > 0.05f);
+        Assert.Equal(At(output, 5, 4).X, At(output, 3, 4).X, 5);
+        Assert.Equal(At(output, 4, 5).X, At(output, 4, 3).X, 5);
         Assert.Equal(0f, At(output, 0, 8).X);
 
         ReadWriteTexture2D<Float4> dark = Blank();
@@ -129,8 +132,8 @@ public class ShaderTests
         Assert.Equal(Gray(36 / 64f), At(output, 4, 4));
         Float4 edge = At(output, 6, 2);
         Assert.True(edge.R != edge.G && edge.G != edge.B && edge.R != edge.B);
-        // Near the edge a channel's shifted sample falls outside the image and reads zero.
-        Assert.Equal(0f, At(output, 0, 7).G);
+        // Near the edge a channel's shifted sample falls outside the image and repeats the edge pixel.
+        Assert.Equal(56 / 64f, At(output, 0, 7).G);
     }
 
     [Fact]
@@ -206,9 +209,9 @@ public class ShaderTests
             max = Math.Max(max, h);
         }
 
-        // Noise in [0, 1] makes heights in [(-1 - 0.5) * 2, (1 - 0.5) * 2] for height scale 2.
-        Assert.InRange(min, -3f, 1f);
-        Assert.InRange(max, -3f, 1f);
+        // Noise in [0, 1] makes heights in [(0 - 0.5) * 2, (1 - 0.5) * 2] for height scale 2.
+        Assert.InRange(min, -1f, 1f);
+        Assert.InRange(max, -1f, 1f);
         Assert.True(max - min > 0.5f);
     }
 }

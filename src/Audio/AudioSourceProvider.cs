@@ -87,9 +87,9 @@ namespace DivisionEngine.Audio
 
             while (produced < frameCount)
             {
-                // If position lies past loopEnd, remaining is negative, and the read either ends
-                // or wraps to loopStart.
-                long remaining = loopEnd - position;
+                // Without Loop the read runs to the clip's end. With Loop, a position past loopEnd
+                // makes remaining negative, and the read wraps to loopStart.
+                long remaining = (Loop ? loopEnd : clip.FrameCount) - position;
                 if (remaining <= 0)
                 {
                     if (!Loop)
@@ -107,8 +107,8 @@ namespace DivisionEngine.Audio
                     }
                 }
 
-                // Never reads past loopEnd. One call may wrap several times when the region is
-                // shorter than frameCount.
+                // With Loop, never reads past loopEnd. One call may wrap several times when the
+                // region is shorter than frameCount.
                 int take = (int)Math.Min(frameCount - produced, remaining);
                 Span<float> slice = clip.Samples.AsSpan((int)position * channels, take * channels);
                 slice.CopyTo(destination.Slice(produced * channels));

@@ -234,7 +234,7 @@ namespace DivisionEngine.Audio
                 if (total >= buffer.Length)
                 {
                     int skip = buffer.Length;
-                    interleaved.Slice(interleaved.Length - skip).CopyTo(buffer);
+                    interleaved.Slice(total - skip, skip).CopyTo(buffer);
                     frames = maxFrames;
                     return;
                 }

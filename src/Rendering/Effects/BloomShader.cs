@@ -7,7 +7,7 @@ namespace DivisionEngine.Rendering.Effects;
 
 [GeneratedComputeShaderDescriptor]
 [ThreadGroupSize(DefaultThreadGroupSizes.XY)]
-public readonly struct BloomShader : IComputeShader
+public readonly partial struct BloomShader : IComputeShader
 {
     private readonly float width;
     private readonly float height;
@@ -72,7 +72,7 @@ public readonly struct BloomShader : IComputeShader
             if (samplePos.X < 0 || samplePos.X >= (int)width || samplePos.Y < 0 || samplePos.Y >= (int)height) continue;
 
             float weight = GaussianWeight(x, sigma);
-            result += brightTexture[samplePos] * weight;
+            result += BrightPass(inputTexture[samplePos]) * weight;
             totalWeight += weight;
         }
 
@@ -93,7 +93,7 @@ public readonly struct BloomShader : IComputeShader
             if (samplePos.X < 0 || samplePos.X >= (int)width || samplePos.Y < 0 || samplePos.Y >= (int)height) continue;
 
             float weight = GaussianWeight(y, sigma);
-            result += blurTempTexture[samplePos] * weight;
+            result += BlurHorizontal(samplePos, sigma) * weight;
             totalWeight += weight;
         }
 
@@ -117,17 +117,19 @@ public readonly struct BloomShader : IComputeShader
         Float4 brightColor = BrightPass(originalColor);
         brightTexture[pixel] = brightColor;
 
-        // Gaussian Blur (Ping-Pong)
+        // Gaussian Blur. Each thread blurs the bright pass of the input itself, so it reads no texel
+        // that another thread writes in this dispatch. Chained passes of sigma add up to one of
+        // sigma * sqrt(passes).
         float sigma = Hlsl.Max(blurRadius * 0.5f, 0.5f);
         // With zero passes, the unblurred bright pass is what gets added back.
         Float4 blurred = brightColor;
 
         for (int pass = 0; pass < blurPasses; pass++)
         {
-            Float4 horizontal = BlurHorizontal(pixel, sigma);
+            Float4 horizontal = BlurHorizontal(pixel, sigma * Hlsl.Sqrt(pass + 1));
             blurTempTexture[pixel] = horizontal;
 
-            Float4 vertical = BlurVertical(pixel, sigma);
+            Float4 vertical = BlurVertical(pixel, sigma * Hlsl.Sqrt(pass + 1));
             blurred = vertical;
             brightTexture[pixel] = blurred;
         }

@@ -112,8 +112,10 @@ public readonly partial struct BlurShader(
             if (samplePos.X < 0 || samplePos.X >= (int)width || samplePos.Y < 0 || samplePos.Y >= (int)height)
                 continue;
                 
+            // Each tap is the horizontal blur of its row, computed here, since the texels of other
+            // threads in this dispatch cannot be read back in sync.
             float weight = GaussianWeight(y, sigma);
-            result += inputTexture[samplePos] * weight;
+            result += BlurHorizontal(samplePos, sigma) * weight;
             totalWeight += weight;
         }
         

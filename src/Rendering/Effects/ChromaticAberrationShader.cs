@@ -38,10 +38,11 @@ public readonly partial struct ChromaticAberrationShader(
         Float2 bUV = uv - new Float2(-0.3f, 0.4f) * distance * intensity;
         
         // Sample each channel at its offset
-        float r = inputTexture[new Int2((int)(rUV.X * width), (int)(rUV.Y * height))].R;
-        // The shifted uv becomes a pixel index by truncation, with no filtering between pixels.
-        float g = inputTexture[new Int2((int)(gUV.X * width), (int)(gUV.Y * height))].G;
-        float b = inputTexture[new Int2((int)(bUV.X * width), (int)(bUV.Y * height))].B;
+        float r = inputTexture[new Int2((int)Clamp(rUV.X * width, 0, width - 1), (int)Clamp(rUV.Y * height, 0, height - 1))].R;
+        // The shifted uv becomes a pixel index by truncation, with no filtering between pixels, and
+        // is clamped to the image, so a shift past the border repeats the edge pixel.
+        float g = inputTexture[new Int2((int)Clamp(gUV.X * width, 0, width - 1), (int)Clamp(gUV.Y * height, 0, height - 1))].G;
+        float b = inputTexture[new Int2((int)Clamp(bUV.X * width, 0, width - 1), (int)Clamp(bUV.Y * height, 0, height - 1))].B;
         
         // Alpha is set to 1, so the input alpha is not carried over.
         outputTexture[pixel] = new Float4(r, g, b, 1.0f);

@@ -55,7 +55,7 @@ namespace DivisionEngine.Rendering.Terrain
             // World extent therefore spans -size to +size around the grid centre.
             Float2 worldXZ = uv * size;
 
-            float noiseValue = SimplexNoise.FBM2D(worldXZ * frequency, octaves, persistence, lacunarity) * heightScale - heightScale / 2.0f;
+            float noiseValue = SimplexNoise.FBM2D(worldXZ * frequency, octaves, persistence, lacunarity);
 
             float height = (noiseValue - 0.5f) * heightScale;
 

@@ -126,10 +126,11 @@ public readonly partial struct BloomShader : IComputeShader
 
         for (int pass = 0; pass < blurPasses; pass++)
         {
-            Float4 horizontal = BlurHorizontal(pixel, sigma * Hlsl.Sqrt(pass + 1));
+            float passSigma = sigma * Hlsl.Sqrt(pass + 1);
+            Float4 horizontal = BlurHorizontal(pixel, passSigma);
             blurTempTexture[pixel] = horizontal;
 
-            Float4 vertical = BlurVertical(pixel, sigma * Hlsl.Sqrt(pass + 1));
+            Float4 vertical = BlurVertical(pixel, passSigma);
             blurred = vertical;
             brightTexture[pixel] = blurred;
         }

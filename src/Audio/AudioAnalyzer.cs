@@ -1,6 +1,5 @@
 namespace DivisionEngine.Audio
 {
-    using ComputeSharp;
     using System;
 
     /// <summary>

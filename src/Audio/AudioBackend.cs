@@ -1,11 +1,6 @@
 namespace DivisionEngine.Audio
 {
-    using ComputeSharp;
-    using NVorbis;
-    using Silk.NET.Core.Contexts;
-    using Silk.NET.OpenAL;
     using System;
-    using System.Runtime.CompilerServices;
 
     /// <summary>
     /// Abstraction over an audio device, output, listener and voice creation.

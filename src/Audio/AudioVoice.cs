@@ -2,7 +2,6 @@ namespace DivisionEngine.Audio
 {
     using ComputeSharp;
     using System;
-    using System.Runtime.CompilerServices;
 
     /// <summary>
     /// A live, independently playable sound. Voices are created and owned by

@@ -1,5 +1,3 @@
-using ComputeSharp;
-
 namespace DivisionEngine.Rendering
 {
     /// <summary>

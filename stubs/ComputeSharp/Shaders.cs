@@ -38,19 +38,3 @@ namespace ComputeSharp
     {
     }
 }
-
-// The namespaces that generated shader code lives in; a namespace reaches another assembly only
-// through a type in it.
-namespace ComputeSharp.Descriptors
-{
-    internal static class DescriptorsNamespace
-    {
-    }
-}
-
-namespace ComputeSharp.Generated
-{
-    internal static class GeneratedNamespace
-    {
-    }
-}

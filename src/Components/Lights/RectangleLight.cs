@@ -1,6 +1,3 @@
-using ComputeSharp;
-using DivisionEngine.MathUtilities;
-
 namespace DivisionEngine.Components.Lights
 {
     /// <summary>

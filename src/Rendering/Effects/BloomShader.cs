@@ -1,6 +1,4 @@
 using ComputeSharp;
-using ComputeSharp.Descriptors;
-using ComputeSharp.Generated;
 using DivisionEngine.Rendering.ShaderUtilities;
 
 namespace DivisionEngine.Rendering.Effects;

@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using ComputeSharp;
 using DivisionEngine.Rendering.ShaderUtilities;
 

@@ -176,7 +176,7 @@ namespace DivisionEngine.Audio
         /// </summary>
         /// <param name="fftSize">Analysis window length in frames, power of two.</param>
         /// <param name="bands">Number of normalized frequency bands to expose.</param>
-        public AudioSpectrum GetSpectrum(int fftSize = 2048, int bands = AudioAnalyzer.DefaultBandCount)
+        public AudioSpectrum GetSpectrum(int fftSize = AudioAnalyzer.DefaultFftSize, int bands = AudioAnalyzer.DefaultBandCount)
         {
             // BufferedFrames is passed as the delay, so the window ends at what is audible now
             // rather than at the newest queued frame.

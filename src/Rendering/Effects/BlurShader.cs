@@ -67,7 +67,7 @@ public readonly partial struct BlurShader(
         float sigma2 = sigma * sigma;
         // This is the normal density. Its constant factor cancels out because the blur divides by
         // the summed weights.
-        return (1.0f / Sqrt(2.0f * 3.14159265f * sigma2)) * Exp(-(x * x) / (2.0f * sigma2));
+        return (1.0f / Sqrt(2.0f * System.MathF.PI * sigma2)) * Exp(-(x * x) / (2.0f * sigma2));
     }
 
     private Float4 BlurHorizontal(Int2 pixel, float sigma)

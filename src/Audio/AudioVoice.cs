@@ -232,8 +232,7 @@ namespace DivisionEngine.Audio
                 // samples.
                 if (total >= buffer.Length)
                 {
-                    int skip = buffer.Length;
-                    interleaved.Slice(total - skip, skip).CopyTo(buffer);
+                    interleaved.Slice(total - buffer.Length, buffer.Length).CopyTo(buffer);
                     frames = maxFrames;
                     return;
                 }

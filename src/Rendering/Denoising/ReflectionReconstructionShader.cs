@@ -95,7 +95,7 @@ namespace DivisionEngine.Rendering.Denoising
                 // Confidence is the count of complete neighbours over 2r². With r = 2 there are 24
                 // possible neighbours and the denominator is 8. So 4 complete ones blend halfway,
                 // and 8 or more replace the colour fully.
-                float confidence = Hlsl.Clamp((float)completeSamplesFound / (searchRadius * searchRadius * 2.0f), 0.0f, 1.0f);
+                float confidence = Hlsl.Clamp(completeSamplesFound / (searchRadius * searchRadius * 2.0f), 0.0f, 1.0f);
 
                 Float3 finalColor = Hlsl.Lerp(centerColor.XYZ, reconstructedColor, confidence);
                 outputTexture[pixel] = new Float4(finalColor, 1.0f);

@@ -125,11 +125,9 @@ public readonly partial struct BloomShader : IComputeShader
         for (int pass = 0; pass < blurPasses; pass++)
         {
             float passSigma = sigma * Hlsl.Sqrt(pass + 1);
-            Float4 horizontal = BlurHorizontal(pixel, passSigma);
-            blurTempTexture[pixel] = horizontal;
+            blurTempTexture[pixel] = BlurHorizontal(pixel, passSigma);
 
-            Float4 vertical = BlurVertical(pixel, passSigma);
-            blurred = vertical;
+            blurred = BlurVertical(pixel, passSigma);
             brightTexture[pixel] = blurred;
         }
 

@@ -43,11 +43,6 @@ public readonly partial struct BlurShader(
         {
             Float4 horizontal = BlurHorizontal(pixel, sigma);
             
-            if (pass < blurPasses - 1)
-            {
-                tempTexture[pixel] = horizontal;
-            }
-
             if (pass == blurPasses - 1)
             {
                 // Last pass performs vertical blur

@@ -111,7 +111,6 @@ public readonly partial struct BloomShader : IComputeShader
 
         Float4 originalColor = inputTexture[pixel];
 
-        // === BRIGHT PASS CONTROLLABLE ===
         Float4 brightColor = BrightPass(originalColor);
         brightTexture[pixel] = brightColor;
 
@@ -131,7 +130,6 @@ public readonly partial struct BloomShader : IComputeShader
             brightTexture[pixel] = blurred;
         }
 
-        // === INTENSITY CONTROLLABLE ===
         Float3 combined = originalColor.RGB + (blurred.RGB * intensity);
         // Alpha is taken from the input, so bloom only changes color.
         outputTexture[pixel] = new Float4(combined, originalColor.W);

@@ -71,13 +71,13 @@ namespace DivisionEngine.Rendering.Denoising
                     {
                         Float4 sampleDepthNormal = depthNormals[samplePixel];
                         float depthDiff = Hlsl.Abs(centerDepth - sampleDepthNormal.X);
-                        float normalDiff = Hlsl.Max(0.0f, Hlsl.Dot(centerNormal, sampleDepthNormal.YZW));
+                        float normalSim = Hlsl.Max(0.0f, Hlsl.Dot(centerNormal, sampleDepthNormal.YZW));
 
                         float spatialWeight = kernelBuffer[xx + 2] * kernelBuffer[yy + 2];
                         float depthWeight = Hlsl.Exp(-depthDiff * depthDiff / (2.0f * h * h));
                         // Smoother surfaces get a sharper normal falloff. Roughness 0.5 gives
                         // exponent 64; roughness 1 gives 32.
-                        float normalWeight = Hlsl.Pow(normalDiff, 32.0f / roughness);
+                        float normalWeight = Hlsl.Pow(normalSim, 32.0f / roughness);
 
                         float weight = spatialWeight * depthWeight * normalWeight;
 

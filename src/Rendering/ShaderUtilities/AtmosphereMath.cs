@@ -21,7 +21,7 @@ namespace DivisionEngine.Rendering.ShaderUtilities
         private const float M_DENSITY_HEIGHT_MOD = 1e-12f;
         private const float M_DENSITY_CAM_MOD = 10f;
         private const float M_OZONE = 1.5f;
-        private const float M_OZONE2 = 5f;
+        private const float M_LIGHT_OZONE = 5f;
 
         private static float Sq(float x) => x * x;
         private static float Pow4(float x) => Sq(x) * Sq(x);
@@ -149,7 +149,7 @@ namespace DivisionEngine.Rendering.ShaderUtilities
 
             Float3 smoothedLightDir = new Float3(lightDir.X, sundotup, lightDir.Z);
 
-            Float3 lT = lightColor * GetLightTransmittance(smoothedLightDir, densityCoeff, M_OZONE2, density, rayleighCoeff, mieCoeff, ozoneCoeff);
+            Float3 lT = lightColor * GetLightTransmittance(smoothedLightDir, densityCoeff, M_LIGHT_OZONE, density, rayleighCoeff, mieCoeff, ozoneCoeff);
 
             Float3 r, m;
             GetRayleighMie(groundDist, densityR, densityM, rayleighCoeff, mieCoeff, out r, out m);
@@ -157,9 +157,9 @@ namespace DivisionEngine.Rendering.ShaderUtilities
             Float3 odStep = (rayleighCoeff * densityR + (mieCoeff * densityM) + (ozoneCoeff * densityR * M_OZONE)) * (Pow4(1f - height)) * M_TRANSMITTANCE;
 
             // A true cosine only when both directions are unit length.
-            float gl = Hlsl.Dot(rayDir, lightDir);
-            float phaseR = PhaseR(gl);
-            float phaseM = PhaseM(gl, mieAnisotropy);
+            float costh = Hlsl.Dot(rayDir, lightDir);
+            float phaseR = PhaseR(costh);
+            float phaseM = PhaseM(costh, mieAnisotropy);
 
             Float3 aerialPerspective = (phaseR + (phaseR * M_FAKE_MS)) * lT;
             Float3 skyColor = ((phaseM + phaseR * M_FAKE_MS) * lT * new Float3(0.95f, 0.85f, 0.75f)) * m + (aerialPerspective * r);

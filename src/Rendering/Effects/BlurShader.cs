@@ -41,8 +41,6 @@ public readonly partial struct BlurShader(
         // With zero or fewer passes the loop is skipped and the input pixel is copied unchanged.
         for (int pass = 0; pass < blurPasses; pass++)
         {
-            Float4 horizontal = BlurHorizontal(pixel, sigma);
-            
             if (pass == blurPasses - 1)
             {
                 // Last pass performs vertical blur
@@ -50,7 +48,7 @@ public readonly partial struct BlurShader(
             }
             else
             {
-                tempTexture[pixel] = horizontal;
+                tempTexture[pixel] = BlurHorizontal(pixel, sigma);
             }
         }
 
